@@ -1,0 +1,156 @@
+using Excel = Microsoft.Office.Interop.Excel;
+using Draw = System.Drawing;
+using jsonResources = Evvavex.Core.Domain;
+using System.Drawing;
+using System.Collections.Generic;
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Evvavex.Core.Helpers;
+using ZenmeBex.Extensions;
+using Evvavex.Core.JSON;
+using Evvavex.Core.DAL.Interfaces.Managers;
+using Evvavex.Core.DAL.Managers;
+using Evvavex.Core.JSON.Custom;
+using Evvavex.Core.BusinessLogic;
+using Evvavex.Core.DAL.API;
+
+namespace ZenmeBex.BusinessLogic
+{
+    public partial class UpdateAndSyncManager
+    {
+        public void UpdateDncInExcel(double employee_id, string campID, PluginManager pluginManager, Excel.Worksheet dncWorkSheet)
+        {
+            try
+            {
+                // Set worksheet
+                Excel.Worksheet dncSheet = dncWorkSheet as Excel.Worksheet;
+
+                Excel.Range range = dncSheet.UsedRange;
+                dncSheet.Unprotect(Type.Missing);
+
+                int startingCell = 2;
+                int endingCell = dncSheet.Rows.Count;
+
+                string start = "A" + startingCell;
+                string end = "A" + endingCell;
+
+                Excel.Range rng = dncSheet.get_Range(start, end);
+
+                rng.EntireRow.Delete(Excel.XlDirection.xlUp);
+
+                // Create DNC list
+                IDncManager dnc = new DncManager();
+                pluginManager.DNCsList = dnc.GetAll(pluginManager.ConnectionString, campID).ToJSONdnc();
+                if (pluginManager.DNCsList != null)
+                {
+                    int dnscount = pluginManager.DNCsList.Count;
+
+                    // Create a 2D array for placing allDNCs data
+                    object[,] arr = new Object[dnscount, 4];
+
+                    // Array item counter
+                    int i = 0;
+
+                    // Loop through allDNCs collection
+                    foreach (var resp in pluginManager.DNCsList)
+                    {
+                        // 2D array position equal to DNC
+                        arr[i, 0] = resp.contact_name;
+                        arr[i, 1] = resp.company_name;
+                        arr[i, 2] = resp.email;
+                        arr[i, 3] = resp.website;
+
+                        i++;
+                    }
+
+                    //Data starts in the second row, below the header
+                    int startRow = 2;
+                    dnscount += 1;
+                    //Data covers columns A to D
+                    Excel.Range CRange1 = dncSheet.Cells[startRow, 1];
+                    Excel.Range CRange2 = dncSheet.Cells[dnscount, 4];
+
+                    //Range based on Contact Name, Company Name, Email, and Website
+                    Excel.Range oSheet = dncSheet.get_Range(CRange1, CRange2);
+
+                    //Place the actual array back in the sheet
+                    oSheet.Value2 = arr;
+
+                    dncSheet.Protect(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                }
+            }
+            catch (Exception e)
+            {
+                Utility.LogExceptionMessage("UpdateAndSyncManager", "UpdateDncInExcel(Render)", e);
+            }
+        }
+        public void UpdateDNCs(double employeeId, string campID, PluginManager pluginManager, Excel.Worksheet dncSheet)
+        {
+            try
+            {
+                pluginManager.UpdateDNCs(campID);
+                UpdateDncInExcel(employeeId, campID, pluginManager, dncSheet);
+            }
+            catch (Exception e)
+            {
+                Utility.LogExceptionMessage("UpdateAndSyncManager", "UpdateDNCs", e);
+            }
+        }
+
+        public static void sheetAlignment(Excel.Worksheet sheet, double employeeId, string campUID, PluginManager pluginManager)
+        {
+            try
+            {
+                Excel.Range xlRngobj = sheet.UsedRange;
+                xlRngobj.Font.Name = "Arial";
+                xlRngobj.Font.Size = 10;
+                sheet.Rows.WrapText = true;
+                sheet.Rows.RowHeight = 13;
+                sheet.Cells.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+
+                //Headers
+                Excel.Range headerRowObj = xlRngobj.Rows[1];
+                headerRowObj.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                headerRowObj.VerticalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                headerRowObj.Rows.RowHeight = 25;
+                headerRowObj.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
+                headerRowObj.Font.Bold = false;
+
+                Excel.Range dataRowsObj = xlRngobj.Rows[2];
+                dataRowsObj.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                dataRowsObj.VerticalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                dataRowsObj.Rows.RowHeight = 25;
+                dataRowsObj.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
+                dataRowsObj.Font.Bold = false;
+                dataRowsObj.Interior.Color = Draw.Color.LightGray;
+
+                sheet.Cells.ClearHyperlinks();
+            }
+            catch (Exception e)
+            {
+                Utility.LogExceptionMessage("UpdateAndSyncManager", "sheetAlignment", e);
+            }
+        }
+        public bool checkContactsCount(double employeeId, string campUId, PluginManager pluginManager)
+        {
+            bool boolContactsExist = false;
+            try
+            {
+                List<jsonResources.contact> customContactLists = new List<jsonResources.contact>();
+                IContactManager contactManager = new ContactManager();
+                customContactLists = contactManager.GetAll(pluginManager.ConnectionString).ToList();
+                if (customContactLists != null && customContactLists.Count > 0)
+                {
+                    boolContactsExist = true;
+                }
+            }
+            catch (Exception exp)
+            {
+                Utility.LogExceptionMessage("UpdateAndSyncManager", "checkContactsCount", exp);
+            }
+            return boolContactsExist;
+        }
+    }
+}
