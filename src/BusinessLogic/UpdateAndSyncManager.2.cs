@@ -1,17 +1,18 @@
 using Microsoft.Office.Interop.Excel;
-using Mdn.Core;
-using Mdn.Core.Helpers;
-using Mdn.Core.Domain;
+using Evvavex.Core;
+using Evvavex.Core.Helpers;
+using Evvavex.Core.Domain;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Mdn.Core.DAL.Managers;
-using Mdn.Core.DAL.Interfaces.Managers;
-using Mdn.Core.BusinessLogic;
+using Evvavex.Core.DAL.Managers;
+using Evvavex.Core.DAL.Interfaces.Managers;
+using Evvavex.Core.BusinessLogic;
 using System.Collections.Concurrent;
+using ZenmeBex.Forms;
 
 namespace ZenmeBex.BusinessLogic
 {

@@ -382,6 +382,35 @@ namespace ZenmeBex.BusinessLogic
             }
         }
 
+        /// <summary>
+        /// Render the contacts into the leads sheet from row 3, below the two header rows: the sheet columns,
+        /// the lead status in column 29 and the contact UID in column 46
+        /// </summary>
+        public void UpdateExcel(List<contact> contacts, Worksheet sheet, PluginManager pluginManager)
+        {
+            try
+            {
+                sheet.get_Range("A3", "A" + sheet.Rows.Count).EntireRow.Delete(XlDirection.xlUp);
+                List<string> columnNames = Utility.GetColumnNames();
+                Dictionary<string, string> dbColumnNames = Utility.GetDBColumnNames();
+                object[,] inputArray = new object[contacts.Count, 46];
+                for (int count = 0; count < contacts.Count; count++)
+                {
+                    for (int col = 0; col < columnNames.Count; col++)
+                    {
+                        inputArray[count, col] = typeof(contact).GetProperty(dbColumnNames[columnNames[col]]).GetValue(contacts[count]);
+                    }
+                    inputArray[count, 28] = contacts[count].status;
+                    inputArray[count, 45] = contacts[count].contact_UID;
+                }
+                sheet.Range[sheet.Cells[3, 1], sheet.Cells[contacts.Count + 2, 46]].Value2 = inputArray;
+            }
+            catch (Exception exc)
+            {
+                Utility.LogExceptionMessage("UpdateAndSyncManager", "UpdateExcel", exc);
+            }
+        }
+
     }
 
 

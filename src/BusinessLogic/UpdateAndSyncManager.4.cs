@@ -12,7 +12,6 @@ using ZenmeBex.Extensions;
 using Evvavex.Core.JSON;
 using Evvavex.Core.DAL.Interfaces.Managers;
 using Evvavex.Core.DAL.Managers;
-using Evvavex.Core.JSON.Custom;
 using Evvavex.Core.BusinessLogic;
 using Evvavex.Core.DAL.API;
 

@@ -7,18 +7,17 @@ using System.Data;
 using System.IO;
 using System.Windows.Forms;
 
-using ZenmeBex.BusinessObject;
 using ZenmeBex.Extensions;
 using ZenmeBex.Helpers;
 using ZenmeBex.Forms;
 
-using Mdn.Core.DAL.Interfaces.Managers;
-using Mdn.Core.DAL.Managers;
-using Mdn.Core.Services;
-using Mdn.Core.Domain;
-using Mdn.Core.Services.Interfaces;
-using Mdn.Core.BusinessLogic;
-using Mdn.Core.Helpers;
+using Evvavex.Core.DAL.Interfaces.Managers;
+using Evvavex.Core.DAL.Managers;
+using Evvavex.Core.Services;
+using Evvavex.Core.Domain;
+using Evvavex.Core.Services.Interfaces;
+using Evvavex.Core.BusinessLogic;
+using Evvavex.Core.Helpers;
 
 
 namespace ZenmeBex.BusinessLogic

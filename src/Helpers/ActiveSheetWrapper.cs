@@ -3,7 +3,7 @@ using System.Net.Mail;
 using System.Windows.Forms;
 using Excel = Microsoft.Office.Interop.Excel;
 using ZenmeBex.BusinessLogic;
-using ZenmeBex.Events;
+using ZenmeBex.Forms;
 using ZenmeBex.Helpers;
 using ZenmeBex.Model;
 using Evvavex.Core.BusinessLogic;

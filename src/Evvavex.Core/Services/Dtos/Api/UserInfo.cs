@@ -1,0 +1,7 @@
+namespace Evvavex.Core.Services.Dtos.Api
+{
+    public class UserInfo
+    {
+        public string Token { get; set; }
+    }
+}

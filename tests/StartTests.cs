@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using Evvavex.Core.DAL;
+using Evvavex.Core.DAL.API;
+using Evvavex.Core.DAL.Managers;
+using Evvavex.Core.Domain;
+using Microsoft.Office.Interop.Excel;
+using Xunit;
+
+namespace ZenmeBex.Tests
+{
+    /// <summary>The add-in as Excel starts it when the campaign workbook opens.</summary>
+    public class StartTests : ServerTest
+    {
+        readonly string database = Lab.NewPath(".db");
+
+        Workbook Open()
+        {
+            var workbook = new Workbook(Lab.NewPath(".txt"), "Leads", "DNC");
+            new ThisAddIn(Lab.Settings(database)).Application_WorkbookOpen(workbook);
+            return workbook;
+        }
+
+        [Fact]
+        public void First_start_downloads_the_campaign_and_renders_its_contacts()
+        {
+            Worksheet leads = Lab.Sheet(Open(), 1);
+
+            Assert.Equal(new object[] { "Ana", "HOT", "c-1001" }, new[] { 1, 29, 46 }.Select(c => Lab.Cell(leads, 3, c)));
+            Assert.Equal("c-1003", Lab.Cell(leads, 5, 46));
+            Assert.Null(Lab.Cell(leads, 6, 46));
+            Assert.NotEqual("0", Lab.Plugin(database).GetLastSyncTimeFromDB());
+            Assert.Single(Database.Rows("Data Source=" + database, "select * from sync_status where sync_type = 'First Time Sync' and status = 1"));
+        }
+
+        [Fact]
+        public void Next_start_brings_server_changes_into_the_database_and_the_sheets()
+        {
+            Open();
+            ApiClient.Send<List<contact>>("PUT", "contacts", Lab.Token, new[] { new { contact_UID = "c-1002", title = "CEO" } });
+
+            Workbook workbook = Open();
+
+            Assert.Equal("CEO", new ContactManager().GetAll("Data Source=" + database).Single(c => c.contact_UID == "c-1002").title);
+            Assert.Equal("CEO", Lab.Cell(Lab.Sheet(workbook, 1), 4, 5));
+            Worksheet dnc = Lab.Sheet(workbook, 2);
+            Assert.Equal(new object[] { "Eve Marsh", "Frank Dole", null }, new[] { 2, 3, 4 }.Select(r => Lab.Cell(dnc, r, 1)));
+            Assert.Single(Database.Rows("Data Source=" + database, "select * from sync_status where sync_type = 'Manual Sync' and status = 1"));
+        }
+    }
+}
