@@ -10,7 +10,7 @@ CREATE TABLE IF NOT EXISTS campaigns (
 CREATE TABLE IF NOT EXISTS contacts (
     id INTEGER PRIMARY KEY AUTOINCREMENT, campaign_UID TEXT, contact_UID TEXT UNIQUE, local_UID TEXT,
     first_name TEXT, last_name TEXT, email TEXT, alternate_email TEXT, title TEXT, department TEXT, contact_number TEXT,
-    fax_number TEXT, website TEXT, company_name TEXT, revenue NUM, team_size NUM, bed_count NUM, aum NUM, type TEXT,
+    fax_number TEXT, website TEXT, company_name TEXT, revenue NUMERIC, team_size NUMERIC, bed_count NUMERIC, aum NUMERIC, type TEXT,
     specialties TEXT, vertical TEXT, domain1 TEXT, domain2 TEXT, founded_year TEXT, company_source TEXT, contact_source TEXT,
     address TEXT, city TEXT, state TEXT, zip TEXT, country TEXT, time_zone TEXT, color_code TEXT, status TEXT,
     soft_delete INTEGER NOT NULL DEFAULT 0, sync_status INTEGER NOT NULL DEFAULT 0, is_valid INTEGER NOT NULL DEFAULT 1);
