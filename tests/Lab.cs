@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using Evvavex.Core.BusinessLogic;
 using Evvavex.Core.DAL;
+using Evvavex.Core.DAL.API;
 using Evvavex.Core.Domain;
 using Evvavex.Core.Helpers;
 using Evvavex.Core.Services.Dtos.Api;
@@ -71,6 +72,12 @@ namespace ZenmeBex.Tests
         public static Dictionary<int, Dictionary<string, object>> Rows(params Dictionary<string, object>[] rows)
         {
             return rows.Select((row, i) => new { row, i }).ToDictionary(r => r.i + 3, r => r.row);
+        }
+
+        /// <summary>Changes a contact on the lead server, as another system does.</summary>
+        public static void ChangeOnServer(object change)
+        {
+            ApiClient.Send<List<contact>>("PUT", "contacts", Token, new[] { change });
         }
 
         /// <summary>A synced contact and the DNC rows of the stand-in's data, saved locally.</summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evvavex.Core.BusinessLogic;
-using Evvavex.Core.DAL.API;
 using Evvavex.Core.DAL.Managers;
 using Evvavex.Core.Domain;
 using Evvavex.Core.Services;
@@ -26,11 +25,6 @@ namespace ZenmeBex.Tests
         List<contact> OnServer()
         {
             return new CampaignService().FetchCampainContacts(Lab.CampUID, 7, null, true, Lab.Token);
-        }
-
-        static void ChangeOnServer(object change)
-        {
-            ApiClient.Send<List<contact>>("PUT", "contacts", Lab.Token, new[] { change });
         }
 
         [Fact]
@@ -58,7 +52,7 @@ namespace ZenmeBex.Tests
         [Fact]
         public void Lead_status_comes_from_the_server_and_contacts_it_no_longer_lists_go()
         {
-            ChangeOnServer(new { contact_UID = "c-1001", status = "QUALIFIED" });
+            Lab.ChangeOnServer(new { contact_UID = "c-1001", status = "QUALIFIED" });
             plugin.SaveDataToDb(new[] { new contact { contact_UID = "c-gone", campaign_UID = Lab.CampUID } }.AsQueryable(), new contact[0].AsQueryable());
 
             plugin.UpdateContactStatusToLocalDB(7, Lab.CampUID, false);
@@ -77,7 +71,7 @@ namespace ZenmeBex.Tests
         public void A_manual_sync_fetches_only_contacts_changed_since_the_last_sync()
         {
             DateTime lastSync = DateTime.UtcNow;
-            ChangeOnServer(new { contact_UID = "c-1002", title = "CEO" });
+            Lab.ChangeOnServer(new { contact_UID = "c-1002", title = "CEO" });
 
             var service = new CampaignService();
             Assert.Equal(new[] { "c-1002" }, service.FetchCampainContacts(Lab.CampUID, 7, lastSync, false, Lab.Token).Select(c => c.contact_UID));

@@ -1,9 +1,6 @@
-using System.Collections.Generic;
 using System.Linq;
 using Evvavex.Core.DAL;
-using Evvavex.Core.DAL.API;
 using Evvavex.Core.DAL.Managers;
-using Evvavex.Core.Domain;
 using Microsoft.Office.Interop.Excel;
 using Xunit;
 
@@ -37,7 +34,7 @@ namespace ZenmeBex.Tests
         public void Next_start_brings_server_changes_into_the_database_and_the_sheets()
         {
             Open();
-            ApiClient.Send<List<contact>>("PUT", "contacts", Lab.Token, new[] { new { contact_UID = "c-1002", title = "CEO" } });
+            Lab.ChangeOnServer(new { contact_UID = "c-1002", title = "CEO" });
 
             Workbook workbook = Open();
 

@@ -104,8 +104,10 @@ namespace Microsoft.Office.Interop.Excel
 
         internal IEnumerable<string> Lines()
         {
+            if (cells.Count == 0)
+                yield break;
             Range used = UsedRange;
-            for (int r = 1; r <= used.lastRow && cells.Count > 0; r++)
+            for (int r = 1; r <= used.lastRow; r++)
                 yield return string.Join("\t", Enumerable.Range(1, used.lastColumn).Select(c => Convert.ToString(Get(r, c))));
         }
     }

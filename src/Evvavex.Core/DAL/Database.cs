@@ -16,7 +16,7 @@ namespace Evvavex.Core.DAL
     {
         static readonly string schema = new StreamReader(typeof(Database).Assembly.GetManifestResourceStream("Evvavex.Core.DAL.Schema.sql")).ReadToEnd();
 
-        public static SqliteConnection Open(string connectionString)
+        static SqliteConnection Open(string connectionString)
         {
             var connection = new SqliteConnection(connectionString);
             connection.Open();
