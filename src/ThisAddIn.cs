@@ -2,6 +2,7 @@ using System;
 using System.Collections.Specialized;
 using Excel = Microsoft.Office.Interop.Excel;
 using Evvavex.Core.BusinessLogic;
+using Evvavex.Core.DAL.API;
 using Evvavex.Core.Helpers;
 using Evvavex.Core.Services.Dtos.Api;
 using ZenmeBex.Forms;
@@ -11,7 +12,8 @@ namespace ZenmeBex
 {
     /// <summary>
     /// The add-in: Excel calls Application_WorkbookOpen when a campaign workbook opens. The employee, campaign, token and
-    /// local database come from the host's appSettings (EmployeeID, CampUID, Token, DatabasePath); the sign-in is not part of this code.
+    /// local database come from the host's appSettings (EmployeeID, CampUID, Token, DatabasePath, and ApiBaseUrl for another
+    /// lead server); the sign-in is not part of this code.
     /// </summary>
     public class ThisAddIn
     {
@@ -33,6 +35,7 @@ namespace ZenmeBex
                     UserInfo = new UserInfo { Token = appSettings["Token"] },
                     ConnectionString = "Data Source=" + appSettings["DatabasePath"]
                 };
+                ApiClient.BaseUrl = appSettings["ApiBaseUrl"] ?? ApiClient.BaseUrl;
                 CampaignDetailsForm.browseFileName = wb.FullName;
                 bool isFirstLogin = ActiveSheetWrapper.CheckIsFirstLogin(pluginManager);
                 new ActiveSheetWrapper(pluginManager, (Excel.Worksheet)wb.Sheets[1]).Instance_OnLoginMessage(wb, pluginManager, isFirstLogin);

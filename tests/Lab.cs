@@ -89,7 +89,7 @@ namespace ZenmeBex.Tests
         }
     }
 
-    /// <summary>Starts the lead server stand-in on a free port and points the add-in's WebClient at it, as http_proxy does.</summary>
+    /// <summary>Starts the lead server stand-in on a free port and points the API and, as http_proxy does, the connection check at it.</summary>
     public abstract class ServerTest : IDisposable
     {
         readonly Server server;
@@ -103,6 +103,7 @@ namespace ZenmeBex.Tests
             server = new Server(port, "data.json");
             server.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            ApiClient.BaseUrl = "http://127.0.0.1:" + port + "/api/";
         }
 
         public void Dispose()

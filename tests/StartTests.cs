@@ -11,23 +11,51 @@ namespace ZenmeBex.Tests
     {
         readonly string database = Lab.NewPath(".db");
 
-        Workbook Open()
+        Workbook Open(string setting = null, string value = null)
         {
             var workbook = new Workbook(Lab.NewPath(".txt"), "Leads", "DNC");
-            new ThisAddIn(Lab.Settings(database)).Application_WorkbookOpen(workbook);
+            Lab.Sheet(workbook, 2).Cells[1, 1].Value2 = "Contact Name";
+            var settings = Lab.Settings(database);
+            if (setting != null)
+                settings[setting] = value;
+            new ThisAddIn(settings).Application_WorkbookOpen(workbook);
             return workbook;
+        }
+
+        int SyncStatus()
+        {
+            return System.Convert.ToInt32(Database.Rows("Data Source=" + database, "select status from sync_status").Single()[0]);
         }
 
         [Fact]
         public void First_start_downloads_the_campaign_and_renders_its_contacts()
         {
-            Worksheet leads = Lab.Sheet(Open(), 1);
+            Workbook workbook = Open();
+            Worksheet leads = Lab.Sheet(workbook, 1);
 
             Assert.Equal(new object[] { "Ana", "HOT", "c-1001" }, new[] { 1, 29, 46 }.Select(c => Lab.Cell(leads, 3, c)));
             Assert.Equal("c-1003", Lab.Cell(leads, 5, 46));
             Assert.Null(Lab.Cell(leads, 6, 46));
             Assert.NotEqual("0", Lab.Plugin(database).GetLastSyncTimeFromDB());
             Assert.Single(Database.Rows("Data Source=" + database, "select * from sync_status where sync_type = 'First Time Sync' and status = 1"));
+            Assert.Equal("Contact Name", Lab.Cell(Lab.Sheet(workbook, 2), 1, 1));
+        }
+
+        [Fact]
+        public void A_start_that_the_server_refuses_is_recorded_as_failed()
+        {
+            Open("Token", "expired");
+
+            Assert.Equal(0, SyncStatus());
+        }
+
+        [Fact]
+        public void A_first_start_for_an_employee_without_campaigns_completes_and_protects_the_DNC_sheet()
+        {
+            Workbook workbook = Open("EmployeeID", "8");
+
+            Assert.Equal(1, SyncStatus());
+            Assert.True(Lab.Sheet(workbook, 2).ProtectContents);
         }
 
         [Fact]

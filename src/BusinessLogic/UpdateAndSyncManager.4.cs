@@ -75,7 +75,8 @@ namespace ZenmeBex.BusinessLogic
                     Excel.Range oSheet = dncSheet.get_Range(CRange1, CRange2);
 
                     //Place the actual array back in the sheet
-                    oSheet.Value2 = arr;
+                    if (arr.Length > 0)
+                        oSheet.Value2 = arr;
 
                     dncSheet.Protect(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 }

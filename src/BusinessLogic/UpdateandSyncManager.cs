@@ -156,7 +156,7 @@ namespace ZenmeBex.BusinessLogic
                     }
                 }
                 ICampaignManager campaignManager = new CampaignManager();
-                campaignManager.SaveAll(pluginManager.ConnectionString, allCampaigns.AsQueryable());
+                campaignManager.SaveAll(pluginManager.ConnectionString, (allCampaigns ?? new List<campaign>()).AsQueryable());
 
                 allContacts = null;
 
@@ -197,6 +197,7 @@ namespace ZenmeBex.BusinessLogic
             }
             catch (Exception ex)
             {
+                pluginManager.SyncedProperly = false;
                 Utility.LogExceptionMessage("UpdateAndSyncManager", "UpdateDb", ex);
             }
         }

@@ -218,6 +218,7 @@ namespace ZenmeBex.Helpers
 
             catch (Exception ex)
             {
+                pluginManager.SyncedProperly = false;
                 Utility.LogExceptionMessage("ActiveSheetWrapper", "UnprotectExcel", ex);
             }
         }

@@ -54,10 +54,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range UsedRange => At(1, 1, cells.Keys.Select(k => k.Item1).DefaultIfEmpty(1).Max(), cells.Keys.Select(k => k.Item2).DefaultIfEmpty(1).Max());
 
+        /// <summary>The block between two corners, given in any order.</summary>
         public Range get_Range(object first, object last)
         {
             Range a = Cell(first), b = Cell(last);
-            return At(a.row, a.column, b.lastRow, b.lastColumn);
+            return At(Math.Min(a.row, b.row), Math.Min(a.column, b.column), Math.Max(a.lastRow, b.lastRow), Math.Max(a.lastColumn, b.lastColumn));
         }
 
         public void Protect(params object[] options) { ProtectContents = true; }

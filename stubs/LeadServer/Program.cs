@@ -94,7 +94,8 @@ namespace LeadServer
             switch (route)
             {
                 case "GET campaigns":
-                    return new JArray(data["campaigns"].Where(c => query["employee_id"] == data["employee_id"].ToString()));
+                    // An employee other than the data file's has no campaign list.
+                    return query["employee_id"] == data["employee_id"].ToString() ? data["campaigns"] : JValue.CreateNull();
                 case "GET campaigns/{uid}/contacts":
                     DateTime? since = query["since"] == null ? (DateTime?)null
                         : DateTime.Parse(query["since"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal);

@@ -4,10 +4,11 @@ using Newtonsoft.Json;
 
 namespace Evvavex.Core.DAL.API
 {
-    /// <summary>Calls the lead server's JSON API with the user's token. WebClient honours the http_proxy setting.</summary>
+    /// <summary>Calls the lead server's JSON API with the user's token.</summary>
     public static class ApiClient
     {
-        public const string BaseUrl = "http://app.leadsync.example/api/";
+        /// <summary>The API's address: https, unless the host's appSettings give an ApiBaseUrl.</summary>
+        public static string BaseUrl = "https://app.leadsync.example/api/";
 
         /// <summary>Sends a GET (no body) or the body as JSON with the given method, and reads the answer as T.</summary>
         public static T Send<T>(string method, string path, string token, object body = null)
