@@ -156,7 +156,7 @@ namespace ZenmeBex.BusinessLogic
                     }
                 }
                 ICampaignManager campaignManager = new CampaignManager();
-                campaignManager.SaveAll(pluginManager.ConnectionString, (allCampaigns ?? new List<campaign>()).AsQueryable());
+                campaignManager.SaveAll(pluginManager.ConnectionString, allCampaigns.AsQueryable());
 
                 allContacts = null;
 

@@ -217,7 +217,7 @@ namespace Evvavex.Core.BusinessLogic
         public void UpdateCampaign()
         {
             List<campaign> campaigns = new CampaignService().FetchCampains(this);
-            new CampaignManager().SaveAll(ConnectionString, (campaigns ?? new List<campaign>()).Where(c => c.campaign_UID == CampUID).AsQueryable());
+            new CampaignManager().SaveAll(ConnectionString, campaigns.Where(c => c.campaign_UID == CampUID).AsQueryable());
         }
         #endregion
 

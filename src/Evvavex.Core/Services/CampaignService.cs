@@ -9,10 +9,10 @@ namespace Evvavex.Core.Services
 {
     public class CampaignService : ICampaignService
     {
-        /// <summary>The employee's campaigns.</summary>
+        /// <summary>The employee's campaigns; none when the server sends no list.</summary>
         public List<campaign> FetchCampains(PluginManager pluginManager)
         {
-            return ApiClient.Send<List<campaign>>("GET", "campaigns?employee_id=" + pluginManager.EmployeeID, pluginManager.UserInfo.Token);
+            return ApiClient.Send<List<campaign>>("GET", "campaigns?employee_id=" + pluginManager.EmployeeID, pluginManager.UserInfo.Token) ?? new List<campaign>();
         }
 
         /// <summary>The campaign's contacts: all of them, or those changed since the last sync when not all and there was one.</summary>
