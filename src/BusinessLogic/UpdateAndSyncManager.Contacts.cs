@@ -17,13 +17,11 @@ namespace ZenmeBex.BusinessLogic
     /// <summary>
     /// Contains sync logic.
     /// </summary>
-    /// <no>11</no>
     public partial class UpdateAndSyncManager
     {
         /// <summary>
         /// Length validation
         /// </summary>
-        /// <no>11.13</no>
         public bool lengthValidate(string cellValue, int maxLength)
         {
             bool isValidlength = true;
@@ -37,7 +35,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Update campaign
         /// </summary>
-        /// <no>11.2</no>
         private void UpdateCampaign(PluginManager manager)
         {
             try
@@ -53,7 +50,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Save data to local DB
         /// </summary>
-        /// <no>11.4</no>
         private void SaveDataToLocalDB(Dictionary<int, Dictionary<string, object>> excelTracker, PluginManager pluginManager)
         {
             try
@@ -69,7 +65,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Validate Excel data based on required fields and format. Excluding the existing contacts records. 
         /// </summary>
-        /// <no>11.6</no>
         public void ValidateData(PluginManager pluginManager)
         {
             try
@@ -115,7 +110,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// validating contact data
         /// </summary>
-        /// <no>11.7</no>
         public bool UpdateContactValidate(PluginManager pluginManager, string columnName, string newValue, string contactUID)
         {
             string _newValue = newValue;
@@ -228,7 +222,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Checking for new rows.
         /// </summary>
-        /// <no>11.8</no>
         public decimal checkNewRows(PluginManager pluginManager)
         {
             decimal returnValue;
@@ -252,7 +245,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Sync other system records
         /// </summary>
-        /// <no>11.9</no>
         public void ParallelSyncContacts(PluginManager pluginManager)
         {
             try
@@ -309,7 +301,6 @@ namespace ZenmeBex.BusinessLogic
         /// <summary>
         /// Render the validation failures for row validation during contact sync
         /// </summary>
-        /// <no>11.10</no>
         public void InvalidDataRender(List<contact> contacts, Worksheet sheet)
         {
             try
