@@ -25,8 +25,7 @@ namespace ZenmeBex.BusinessLogic
         public bool lengthValidate(string cellValue, int maxLength)
         {
             bool isValidlength = true;
-            int length = cellValue.Length;
-            if (length > maxLength)
+            if (cellValue.Length > maxLength)
             {
                 isValidlength = false;
             }
@@ -112,7 +111,6 @@ namespace ZenmeBex.BusinessLogic
         /// </summary>
         public bool UpdateContactValidate(PluginManager pluginManager, string columnName, string newValue, string contactUID)
         {
-            string _newValue = newValue;
             string _errorMessage = string.Empty;
             bool _isInValid = false;
             try
@@ -122,7 +120,7 @@ namespace ZenmeBex.BusinessLogic
                     _isInValid = pluginManager.ValidateWebsiteDNC(newValue);
                     if (_isInValid)
                     {
-                        _errorMessage = "Website is in DNC : " + newValue.ToString();
+                        _errorMessage = "Website is in DNC : " + newValue;
                     }
                 }
 
@@ -138,7 +136,7 @@ namespace ZenmeBex.BusinessLogic
                 {
                     if (Utility.IsValidEmail(newValue))
                     {
-                        newValue = newValue.ToString().ToLower().Trim();
+                        newValue = newValue.ToLower().Trim();
                         _isInValid = pluginManager.CheckEmailInDB(newValue);
                         if (_isInValid)
                         {
@@ -229,8 +227,7 @@ namespace ZenmeBex.BusinessLogic
             {
                 var contactDomain = new ContactManager();
                 var contactDetails = contactDomain.GetAll(pluginManager.ConnectionString).Where(t => t.contact_UID == null && t.soft_delete == 0);
-                var contact = contactDetails.ToList();
-                returnValue = contact.Count;
+                returnValue = contactDetails.Count();
             }
             catch (Exception exc)
             {
@@ -275,14 +272,7 @@ namespace ZenmeBex.BusinessLogic
                                 newContacts.Add(item);
                             }
                         }
-                        if (updatedContacts.Count > 0)
-                        {
-                            pluginManager.SaveDataToDb(newContacts.AsQueryable(), updatedContacts.AsQueryable());
-                        }
-                        else
-                        {
-                            pluginManager.SaveDataToDb(newContacts.AsQueryable(), updatedContacts.AsQueryable());
-                        }
+                        pluginManager.SaveDataToDb(newContacts.AsQueryable(), updatedContacts.AsQueryable());
                         newContacts = null;
                         _contacts = null;
                     }
@@ -321,9 +311,7 @@ namespace ZenmeBex.BusinessLogic
                     int totalContactCount = contacts.Count;
                     int totalCols = Utility.GetColumnNames().Count;
                     object[,] inputArray = new object[totalContactCount, 28];
-                    Dictionary<int, Dictionary<string, string>> invalidRows = new Dictionary<int, Dictionary<string, string>>();
                     int count = 0;
-                    string rtVals = string.Empty;
                     foreach (contact item in contacts)
                     {
                         inputArray[count, 0] = item.first_name;

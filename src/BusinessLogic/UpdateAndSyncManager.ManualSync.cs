@@ -66,8 +66,7 @@ namespace ZenmeBex.BusinessLogic
                         string query = string.Empty;
 
                         var cellValue = ((Range)last.Cells[selectedColumns[i], colNumber]).Value2;
-                        var celVal = cellValue == null ? null : cellValue.ToString();
-                        var value = celVal;
+                        var value = cellValue == null ? null : cellValue.ToString();
                         string columnName = columnNames[j];
 
                         if (contactUId != null && contactUId != "")
@@ -81,7 +80,7 @@ namespace ZenmeBex.BusinessLogic
                             value = value.Trim();
                             if (columnName == "Email" || columnName == "AlternateEmail")
                             {
-                                value = value.ToString().ToLower();
+                                value = value.ToLower();
                             }
                             value = Regex.Replace(value, @"[^\u0000-\u007F]+", string.Empty);
                         }
@@ -164,7 +163,7 @@ namespace ZenmeBex.BusinessLogic
 
                     if (tempContact.Count > 0)
                     {
-                        tempContact.Add("Contact_UID", contactUId == null ? null : contactUId);
+                        tempContact.Add("Contact_UID", contactUId);
                         if (labelIsValid)
                         {
                             dictContact.Add(selectedColumns[i], tempContact);
@@ -206,13 +205,12 @@ namespace ZenmeBex.BusinessLogic
                     }
                 }
                 pluginManager.updateSyncStatus(2, null);
-                bool syncStatus = (false);
+                bool syncStatus = false;
                 pluginManager.UpdateContactStatusToLocalDB((int)_empID, _campID, syncStatus);
 
                 //render data
-                List<contact> localContactToRender = new List<contact>();
                 IContactManager objContactManager = new ContactManager();
-                localContactToRender = objContactManager.GetDataToRender(pluginManager.ConnectionString).ToList();
+                List<contact> localContactToRender = objContactManager.GetDataToRender(pluginManager.ConnectionString).ToList();
 
                 if (localContactToRender != null && localContactToRender.Count > 0)
                 {

@@ -1,5 +1,4 @@
 using Excel = Microsoft.Office.Interop.Excel;
-using Draw = System.Drawing;
 using jsonResources = Evvavex.Core.Domain;
 using System.Drawing;
 using System.Collections.Generic;
@@ -19,14 +18,10 @@ namespace ZenmeBex.BusinessLogic
 {
     public partial class UpdateAndSyncManager
     {
-        public void UpdateDncInExcel(double employee_id, string campID, PluginManager pluginManager, Excel.Worksheet dncWorkSheet)
+        public void UpdateDncInExcel(double employee_id, string campID, PluginManager pluginManager, Excel.Worksheet dncSheet)
         {
             try
             {
-                // Set worksheet
-                Excel.Worksheet dncSheet = dncWorkSheet as Excel.Worksheet;
-
-                Excel.Range range = dncSheet.UsedRange;
                 dncSheet.Unprotect(Type.Missing);
 
                 int startingCell = 2;
@@ -124,7 +119,7 @@ namespace ZenmeBex.BusinessLogic
                 dataRowsObj.Rows.RowHeight = 25;
                 dataRowsObj.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
                 dataRowsObj.Font.Bold = false;
-                dataRowsObj.Interior.Color = Draw.Color.LightGray;
+                dataRowsObj.Interior.Color = Color.LightGray;
 
                 sheet.Cells.ClearHyperlinks();
             }
@@ -138,9 +133,8 @@ namespace ZenmeBex.BusinessLogic
             bool boolContactsExist = false;
             try
             {
-                List<jsonResources.contact> customContactLists = new List<jsonResources.contact>();
                 IContactManager contactManager = new ContactManager();
-                customContactLists = contactManager.GetAll(pluginManager.ConnectionString).ToList();
+                List<jsonResources.contact> customContactLists = contactManager.GetAll(pluginManager.ConnectionString).ToList();
                 if (customContactLists != null && customContactLists.Count > 0)
                 {
                     boolContactsExist = true;

@@ -130,8 +130,7 @@ namespace ZenmeBex.Helpers
                         pluginManager.LastSyncDateTime = DateTime.UtcNow;
                         Utility.LogMessage(string.Format("Last Sync DateTime: {0}", DateTime.UtcNow));
 
-                        DateTime SyncEndTime = DateTime.UtcNow;
-                        string synctime = SyncEndTime.ToString("yyyy-MM-dd HH:mm");
+                        string synctime = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm");
                         Utility.LogMessage("vvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvvv   pluginManager.SyncedProperly : " + pluginManager.SyncedProperly.ToString());
                         int status = 0;
                         if (pluginManager.SyncedProperly)
@@ -142,11 +141,7 @@ namespace ZenmeBex.Helpers
                             Utility.LogLine();
                             status = 1;
                         }
-                        string sync_data = syncType;
-                        DateTime sync_start_time = syncStartTime; DateTime sync_end_time = DateTime.UtcNow;
-                        string total_sync_time = pluginManager.SyncStatusInsert(sync_data, sync_start_time, sync_end_time, status);
-
-                        CampaignDetailsForm.total_sync_time = total_sync_time;
+                        CampaignDetailsForm.total_sync_time = pluginManager.SyncStatusInsert(syncType, syncStartTime, DateTime.UtcNow, status);
                     }
 
                     catch (Exception ex)
