@@ -310,7 +310,7 @@ namespace ZenmeBex.BusinessLogic
                     sheet.Rows.Hidden = false;
                     int totalContactCount = contacts.Count;
                     int totalCols = Utility.GetColumnNames().Count;
-                    object[,] inputArray = new object[totalContactCount, 28];
+                    object[,] inputArray = new object[totalContactCount, totalCols];
                     int count = 0;
                     foreach (contact item in contacts)
                     {
@@ -346,7 +346,7 @@ namespace ZenmeBex.BusinessLogic
                     }
                     totalContactCount = totalContactCount + lastUsedRow;
                     lastUsedRow = lastUsedRow + 1;
-                    dynamic writeRange = sheet.Range[sheet.Cells[lastUsedRow, 1], sheet.Cells[totalContactCount, 28]];
+                    dynamic writeRange = sheet.Range[sheet.Cells[lastUsedRow, 1], sheet.Cells[totalContactCount, totalCols]];
                     writeRange.Value = inputArray;
                     writeRange.Interior.Color = System.Drawing.Color.White;
                     writeRange.Borders.Color = System.Drawing.Color.Red;
