@@ -108,14 +108,14 @@ namespace ZenmeBex.BusinessLogic
                 //Headers
                 Excel.Range headerRowObj = xlRngobj.Rows[1];
                 headerRowObj.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
-                headerRowObj.VerticalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                headerRowObj.VerticalAlignment = Excel.XlVAlign.xlVAlignCenter;
                 headerRowObj.Rows.RowHeight = 25;
                 headerRowObj.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
                 headerRowObj.Font.Bold = false;
 
                 Excel.Range dataRowsObj = xlRngobj.Rows[2];
                 dataRowsObj.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;
-                dataRowsObj.VerticalAlignment = Excel.XlHAlign.xlHAlignCenter;
+                dataRowsObj.VerticalAlignment = Excel.XlVAlign.xlVAlignCenter;
                 dataRowsObj.Rows.RowHeight = 25;
                 dataRowsObj.Borders.LineStyle = Excel.XlLineStyle.xlContinuous;
                 dataRowsObj.Font.Bold = false;

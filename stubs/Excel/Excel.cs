@@ -9,6 +9,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     public enum XlDirection { xlUp = -4162 }
     public enum XlHAlign { xlHAlignCenter = -4108 }
+    public enum XlVAlign { xlVAlignCenter = -4108 }
     public enum XlLineStyle { xlContinuous = 1 }
 
     public class Workbook
