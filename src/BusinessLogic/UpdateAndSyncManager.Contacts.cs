@@ -225,8 +225,8 @@ namespace ZenmeBex.BusinessLogic
             decimal returnValue;
             try
             {
-                var contactDomain = new ContactManager();
-                var contactDetails = contactDomain.GetAll(pluginManager.ConnectionString).Where(t => t.contact_UID == null && t.soft_delete == 0);
+                var contactManager = new ContactManager();
+                var contactDetails = contactManager.GetAll(pluginManager.ConnectionString).Where(t => t.contact_UID == null && t.soft_delete == 0);
                 returnValue = contactDetails.Count();
             }
             catch (Exception exc)
@@ -249,21 +249,21 @@ namespace ZenmeBex.BusinessLogic
                 ICampaignService campaignService = new CampaignService();
                 if (pluginManager.UserInfo != null)
                 {
-                    List<contact> _contacts = campaignService.FetchCampainContacts(pluginManager.CampUID, pluginManager.EmployeeID, pluginManager.LastSyncDateTime, false, pluginManager.UserInfo.Token);
+                    List<contact> serverContacts = campaignService.FetchCampainContacts(pluginManager.CampUID, pluginManager.EmployeeID, pluginManager.LastSyncDateTime, false, pluginManager.UserInfo.Token);
                     IContactManager contactManager = new ContactManager();
                     List<contact> contacts = contactManager.GetAll(pluginManager.ConnectionString, pluginManager.CampUID).ToList();
                     long maxcontactId = contactManager.GetLastId(pluginManager.ConnectionString);
                     List<contact> updatedContacts = new List<contact>();
                     List<contact> newContacts = new List<contact>();
-                    if (_contacts != null && _contacts.Count > 0)
+                    if (serverContacts != null && serverContacts.Count > 0)
                     {
-                        foreach (var item in _contacts)
+                        foreach (var item in serverContacts)
                         {
-                            var rtContacts =
+                            var localContact =
                                 contacts.Where(t => t.contact_UID == item.contact_UID).FirstOrDefault();
 
                             item.sync_status = (int)EntityStatus.Sycned;
-                            if (rtContacts != null)
+                            if (localContact != null)
                             {
                                 updatedContacts.Add(item);
                             }
@@ -274,7 +274,7 @@ namespace ZenmeBex.BusinessLogic
                         }
                         pluginManager.SaveDataToDb(newContacts.AsQueryable(), updatedContacts.AsQueryable());
                         newContacts = null;
-                        _contacts = null;
+                        serverContacts = null;
                     }
                     else
                     {

@@ -45,34 +45,34 @@ namespace ZenmeBex.BusinessLogic
 
                 Dictionary<string, string> dbColumnNames = Utility.GetDBColumnNames();
 
-                //Selected Columns in excel
-                List<int> selectedColumns = excelDatatoTable(CampaignDetailsForm.browseFileName, pasteSheet.Name);
+                //Modified rows in excel
+                List<int> modifiedRows = excelDatatoTable(CampaignDetailsForm.browseFileName, pasteSheet.Name);
 
                 Dictionary<int, Dictionary<string, object>> dictContact = new Dictionary<int, Dictionary<string, object>>();
 
-                for (int i = 0; i < selectedColumns.Count; i++)
+                for (int i = 0; i < modifiedRows.Count; i++)
                 {
                     Dictionary<string, object> tempContact = new Dictionary<string, object>();
                     int j = 0;
                     bool validLenth = true;
                     bool labelIsValid = true;
 
-                    var uId = ((Range)last.Cells[selectedColumns[i], 46]).Value2;
+                    var uId = ((Range)last.Cells[modifiedRows[i], 46]).Value2;
                     var contactUId = uId == null ? null : uId.ToString();
 
                     for (int colNumber = 1; colNumber <= columnNames.Count; colNumber++)
                     {
                         string labelToUpdate = string.Empty;
-                        string query = string.Empty;
+                        string storedValue = string.Empty;
 
-                        var cellValue = ((Range)last.Cells[selectedColumns[i], colNumber]).Value2;
+                        var cellValue = ((Range)last.Cells[modifiedRows[i], colNumber]).Value2;
                         var value = cellValue == null ? null : cellValue.ToString();
                         string columnName = columnNames[j];
 
                         if (contactUId != null && contactUId != "")
                         {
                             labelToUpdate = dbColumnNames[columnName];
-                            query = pluginManager.getContactValueByContactUID(labelToUpdate, contactUId);
+                            storedValue = pluginManager.getContactValueByContactUID(labelToUpdate, contactUId);
                         }
 
                         if (value != null && value != "")
@@ -98,7 +98,7 @@ namespace ZenmeBex.BusinessLogic
                                 Utility.LogLine();
                                 Utility.LogMessage(columnName + " value empty : " + value);
                                 Utility.LogLine();
-                                value = query;
+                                value = storedValue;
                             }
                         }
 
@@ -108,7 +108,7 @@ namespace ZenmeBex.BusinessLogic
                             {
                                 if (UpdateContactValidate(pluginManager, labelToUpdate, value, contactUId))
                                 {
-                                    value = query;
+                                    value = storedValue;
                                 }
                             }
                         }
@@ -119,7 +119,7 @@ namespace ZenmeBex.BusinessLogic
                             {
                                 if (contactUId != null && contactUId != "")
                                 {
-                                    value = query;
+                                    value = storedValue;
                                 }
                                 else
                                 {
@@ -134,7 +134,7 @@ namespace ZenmeBex.BusinessLogic
                             {
                                 if (contactUId != null && contactUId != "")
                                 {
-                                    value = query;
+                                    value = storedValue;
                                 }
                                 else
                                 {
@@ -149,7 +149,7 @@ namespace ZenmeBex.BusinessLogic
                             {
                                 if (contactUId != null && contactUId != "")
                                 {
-                                    value = query;
+                                    value = storedValue;
                                 }
                                 else
                                 {
@@ -166,7 +166,7 @@ namespace ZenmeBex.BusinessLogic
                         tempContact.Add("Contact_UID", contactUId);
                         if (labelIsValid)
                         {
-                            dictContact.Add(selectedColumns[i], tempContact);
+                            dictContact.Add(modifiedRows[i], tempContact);
                         }
                         else
                         {
@@ -205,8 +205,8 @@ namespace ZenmeBex.BusinessLogic
                     }
                 }
                 pluginManager.updateSyncStatus(2, null);
-                bool syncStatus = false;
-                pluginManager.UpdateContactStatusToLocalDB((int)_empID, _campID, syncStatus);
+                bool deleteNotInCampaigns = false;
+                pluginManager.UpdateContactStatusToLocalDB((int)_empID, _campID, deleteNotInCampaigns);
 
                 //render data
                 IContactManager objContactManager = new ContactManager();

@@ -1,11 +1,11 @@
 using Excel = Microsoft.Office.Interop.Excel;
-using jsonResources = Evvavex.Core.Domain;
 using System.Drawing;
 using System.Collections.Generic;
 using System;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using Evvavex.Core.Domain;
 using Evvavex.Core.Helpers;
 using ZenmeBex.Extensions;
 using Evvavex.Core.JSON;
@@ -35,43 +35,43 @@ namespace ZenmeBex.BusinessLogic
                 rng.EntireRow.Delete(Excel.XlDirection.xlUp);
 
                 // Create DNC list
-                IDncManager dnc = new DncManager();
-                pluginManager.DNCsList = dnc.GetAll(pluginManager.ConnectionString, campID).ToJSONdnc();
+                IDncManager dncManager = new DncManager();
+                pluginManager.DNCsList = dncManager.GetAll(pluginManager.ConnectionString, campID).ToJSONdnc();
                 if (pluginManager.DNCsList != null)
                 {
-                    int dnscount = pluginManager.DNCsList.Count;
+                    int dncCount = pluginManager.DNCsList.Count;
 
                     // Create a 2D array for placing allDNCs data
-                    object[,] arr = new Object[dnscount, 4];
+                    object[,] arr = new Object[dncCount, 4];
 
                     // Array item counter
                     int i = 0;
 
                     // Loop through allDNCs collection
-                    foreach (var resp in pluginManager.DNCsList)
+                    foreach (var dncItem in pluginManager.DNCsList)
                     {
                         // 2D array position equal to DNC
-                        arr[i, 0] = resp.contact_name;
-                        arr[i, 1] = resp.company_name;
-                        arr[i, 2] = resp.email;
-                        arr[i, 3] = resp.website;
+                        arr[i, 0] = dncItem.contact_name;
+                        arr[i, 1] = dncItem.company_name;
+                        arr[i, 2] = dncItem.email;
+                        arr[i, 3] = dncItem.website;
 
                         i++;
                     }
 
                     //Data starts in the second row, below the header
                     int startRow = 2;
-                    dnscount += 1;
+                    dncCount += 1;
                     //Data covers columns A to D
-                    Excel.Range CRange1 = dncSheet.Cells[startRow, 1];
-                    Excel.Range CRange2 = dncSheet.Cells[dnscount, 4];
+                    Excel.Range firstCell = dncSheet.Cells[startRow, 1];
+                    Excel.Range lastCell = dncSheet.Cells[dncCount, 4];
 
                     //Range based on Contact Name, Company Name, Email, and Website
-                    Excel.Range oSheet = dncSheet.get_Range(CRange1, CRange2);
+                    Excel.Range dncRange = dncSheet.get_Range(firstCell, lastCell);
 
                     //Place the actual array back in the sheet
                     if (arr.Length > 0)
-                        oSheet.Value2 = arr;
+                        dncRange.Value2 = arr;
 
                     dncSheet.Protect(Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 }
@@ -134,7 +134,7 @@ namespace ZenmeBex.BusinessLogic
             try
             {
                 IContactManager contactManager = new ContactManager();
-                List<jsonResources.contact> customContactLists = contactManager.GetAll(pluginManager.ConnectionString).ToList();
+                List<contact> customContactLists = contactManager.GetAll(pluginManager.ConnectionString).ToList();
                 if (customContactLists != null && customContactLists.Count > 0)
                 {
                     boolContactsExist = true;

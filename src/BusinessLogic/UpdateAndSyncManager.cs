@@ -125,7 +125,7 @@ namespace ZenmeBex.BusinessLogic
                 Microsoft.Office.Interop.Excel.Sheets xlSheets = wb.Sheets;
                 Microsoft.Office.Interop.Excel.Worksheet myWorkSheet = (Microsoft.Office.Interop.Excel.Worksheet)xlSheets[1];
                 Microsoft.Office.Interop.Excel.Worksheet myWorkSheet2 = (Microsoft.Office.Interop.Excel.Worksheet)xlSheets[2];
-                ActiveSheetWrapper activeSheetTagger = new ActiveSheetWrapper(myWorkSheet, (int)employeeId, campID);
+                ActiveSheetWrapper activeSheetWrapper = new ActiveSheetWrapper(myWorkSheet, (int)employeeId, campID);
 
                 if (myWorkSheet.AutoFilter != null)
                 {
